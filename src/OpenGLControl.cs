@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Tao;
+using Tao.Platform.Windows;
+using Tao.OpenGl;
+
+namespace LorlaLor.Drawing.OpenGL.RenderSystem
+{
+	/// <summary>
+	/// Windows Forms control that owns its GL context and keeps its own pan, rotation and scale
+	/// state for drawing.
+	/// </summary>
+	public class OpenGLControl : SimpleOpenGlControl
+	{
+		private uint lastSelection = 0;
+
+		private float rotX = 0.0f;
+		private float rotY = 0.0f;
+		private float rotZ = 0.0f;
+
+		private float movX = 0.0f;
+		private float movY = 0.0f;
+		private float movZ = 0.0f;
+
+		private int lastRotX = 0;
+		private int lastRotY = 0;
+
+		private int lastMoveX = 0;
+		private int lastMoveY = 0;
+
+		private bool _wireframe;
+
+		private EventHandler SelectEvent;
+		public event EventHandler SelectState
+		{
+			add { SelectEvent = (EventHandler)Delegate.Combine(SelectEvent, value); }
+			remove { SelectEvent = (EventHandler)Delegate.Remove(SelectEvent, value); }
+		}
+
+		private EventHandler RotateEvent;
+		public event EventHandler RotateState
+		{
+			add { RotateEvent = (EventHandler)Delegate.Combine(RotateEvent, value); }
+			remove { RotateEvent = (EventHandler)Delegate.Remove(RotateEvent, value); }
+		}
+
+		private EventHandler DeleteObjectEvent;
+		public event EventHandler DeleteObject
+		{
+			add { DeleteObjectEvent = (EventHandler)Delegate.Combine(DeleteObjectEvent, value); }
+			remove { DeleteObjectEvent = (EventHandler)Delegate.Remove(DeleteObjectEvent, value); }
+		}
+
+		/// <summary>
+		/// 清除画布颜色
+		/// </summary>
+		private Color _backgroundColor;
+		public Color BackgroundColor
+		{
+			get { return _backgroundColor; }
+			set
+			{
+				_backgroundColor = value;
+				Gl.glClearColor(_backgroundColor.R / 255.0f, _backgroundColor.G / 255.0f, _backgroundColor.B / 255.0f, 1.0f);
+			}
+		}
+
+		/// <summary>
+		/// 将角度转换到[0,360)范围内
+		/// </summary>
+		float clampAngle(float a)
+		{
+			// Splits whole degrees from the fraction so the modulo works on ints; for example
+			// -30.5 gives i = -30, f = -0.5 and a result of 329.5.
+			int i = (int)a;
+			float f = a - i;
+			if (i >= 360)
+			{
+				a = (i % 360) + f;
+			}
+			else if (i < 0)
+			{
+				// A whole negative multiple of 360 comes out as 360 rather than 0, and a negative
+				// fraction is added back as is.
+				a = 360 - (System.Math.Abs(i % 360)) + f;
+			}
+			return a;
+		}
+
+		private float factor = 0.01f;
+		public OpenGLControl()
+		{
+			InitializeComponent();
+
+			Initialize();
+		}
+
+		public void Initialize()
+		{
+			// The contexts must exist before any Gl call, or InitGLContext has no current context
+			// to set state on.
+			this.InitializeContexts();
+			InitGLContext();
+
+			// The projection is set only on resize, so the first frame relies on a Resize being
+			// raised once the control is docked.
+			this.Resize += new EventHandler(onResize);
+			this.Dock = DockStyle.Fill;
+		}
+
+		/// <summary>
+		/// initialize OpenGL context
+		/// </summary>
+		private void InitGLContext()
+		{
+			Gl.glClearColor(_backgroundColor.R / 255.0f, _backgroundColor.G / 255.0f, _backgroundColor.B / 255.0f, 1.0f);
+			Gl.glShadeModel(Gl.GL_SMOOTH);
+			Gl.glEnable(Gl.GL_DEPTH_TEST);
+			Gl.glEnable(Gl.GL_CULL_FACE);
+			Gl.glHint(Gl.GL_PERSPECTIVE_CORRECTION_HINT, Gl.GL_NICEST);
+		}
+
+		/// <summary>
+		/// initialize OpenGL lights
+		/// </summary>
+		private void InitGLLights()
+		{
+			float[] LightAmbient = { 0.0f, 0.0f, 0.0f, 1.0f };
+			float[] LightDiffuse = { 0.7f, 0.7f, 0.7f, 1.0f };
+			float[] LightSpecular = { 0.9f, 0.9f, 0.9f, 1.0f };
+			float[] LightPosition1 = { -1.0f, -1.0f, 1.0f, 0.0f };
+			float[] LightPosition2 = { 1.0f, 1.0f, 1.0f, 0.0f };
+
+			float[] GlobalAmbient = { 0.3f, 0.3f, 0.3f, 1.0f };
+			Gl.glLightModelfv(Gl.GL_LIGHT_MODEL_AMBIENT, GlobalAmbient);
+			Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_AMBIENT, LightAmbient);
+			Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_DIFFUSE, LightDiffuse);
+			Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_SPECULAR, LightSpecular);
+			Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_POSITION, LightPosition1);
+
+			Gl.glLightfv(Gl.GL_LIGHT1, Gl.GL_AMBIENT, LightAmbient);
+			Gl.glLightfv(Gl.GL_LIGHT1, Gl.GL_DIFFUSE, LightDiffuse);
+			Gl.glLightfv(Gl.GL_LIGHT1, Gl.GL_SPECULAR, LightSpecular);
+			Gl.glLightfv(Gl.GL_LIGHT1, Gl.GL_POSITION, LightPosition2);
+			Gl.glEnable(Gl.GL_LIGHT0);
+			Gl.glEnable(Gl.GL_LIGHT1);
+			Gl.glEnable(Gl.GL_LIGHTING);
+			Gl.glEnable(Gl.GL_COLOR_MATERIAL);
+			Gl.glLightModeli(Gl.GL_LIGHT_MODEL_TWO_SIDE, Gl.GL_TRUE);
+
+			float[] MatSpec = { 1.0f, 1.0f, 1.0f, 1.0f };
+			Gl.glColorMaterial(Gl.GL_FRONT_AND_BACK, Gl.GL_AMBIENT_AND_DIFFUSE);
+			Gl.glMaterialfv(Gl.GL_FRONT_AND_BACK, Gl.GL_SPECULAR, MatSpec);
+			Gl.glMateriali(Gl.GL_FRONT_AND_BACK, Gl.GL_SHININESS, 128);
+		}
+
+		/// <summary>
+		/// callback when window resised
+		/// </summary>
+		private void onResize(object sender, EventArgs e)
+		{
+			// A zero height is treated as 1 so a minimised window gives no division by zero; 800x0
+			// gives an aspect of 800.
+			float aspectRatio = Size.Width / (Size.Height == 0 ? 1.0f : (float)Size.Height);
+
+			Gl.glViewport(0, 0, Size.Width, Size.Height);
+
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glLoadIdentity();
+			Glu.gluPerspective(45.0, (double)aspectRatio, 0.1, 200.0);
+
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+		}
+
+		/// <summary>
+		/// setup transform matrix
+		/// </summary>
+		private void setupRenderMatrix()
+		{
+			Gl.glLoadIdentity();
+			// The up vector is -Y, so screen-up maps to negative world Y.
+			Glu.gluLookAt(0.0f, 0.5f, -0.5f, 0.0f, 0.0f, 0.0f, 0.0f, -1.0f, 0.0f);
+			// Scale comes before translate, so movX, movY and movZ are in unscaled units and are
+			// shrunk by factor (0.01) on screen.
+			Gl.glScalef(factor, factor, factor);
+			Gl.glTranslatef(movX, movY, movZ);
+			Gl.glRotatef(rotX, 1, 0, 0);
+			Gl.glRotatef(rotY, 0, 1, 0);
+			Gl.glRotatef(rotZ, 0, 0, 1);
+		}
+
+		private void renderObjects()
+		{
+			Gl.glEnable(Gl.GL_NORMALIZE);
+			Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+			Gl.glInitNames();
+			Gl.glPushName(0);
+
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+			Gl.glPushMatrix();
+			setupRenderMatrix();
+
+			Gl.glFlush();
+			Gl.glPopName();
+			Gl.glPopMatrix();
+		}
+
+		private void drawGrid()
+		{
+			int segment = 5;
+			// Axes are drawn without depth testing so they always show over geometry; depth
+			// testing is turned back on afterwards.
+			Gl.glDisable(Gl.GL_DEPTH_TEST);
+			Gl.glBegin(Gl.GL_LINES);
+			Gl.glColor3f(1.0f, 0.0f, 0.0f);
+			Gl.glVertex3f(0, 0, 0);
+			Gl.glVertex3f((float)segment, 0, 0);
+			Gl.glColor3f(0.0f, 1.0f, 0.0f);
+			Gl.glVertex3f(0, 0, 0);
+			Gl.glVertex3f(0, (float)segment, 0);
+			Gl.glColor3f(0.0f, 0.0f, 1.0f);
+			Gl.glVertex3f(0, 0, 0);
+			Gl.glVertex3f(0, 0, (float)segment);
+			Gl.glEnd();
+			Gl.glEnable(Gl.GL_DEPTH_TEST);
+			Gl.glEnable(Gl.GL_LIGHTING);
+		}
+
+		/// <summary>
+		/// callback when painting
+		/// </summary>
+		public void onPaint(object sender, PaintEventArgs e)
+		{
+		}
+
+		private void InitializeComponent()
+		{
+			this.SuspendLayout();
+			// 
+			// GLControl
+			// 
+			this.Name = "GLControl";
+			this.Size = new System.Drawing.Size(886, 508);
+			this.ResumeLayout(false);
+
+		}
+
+		/// <summary>
+		/// toggle wireframe mode
+		/// </summary>
+		public void ToggleWireframe()
+		{
+			// Polygon mode is GL state and stays in effect for every later draw call until the
+			// next toggle.
+			_wireframe = !_wireframe;
+			if (_wireframe)
+			{
+				Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_LINE);
+			}
+			else
+			{
+				Gl.glPolygonMode(Gl.GL_FRONT_AND_BACK, Gl.GL_FILL);
+			}
+			Refresh();
+		}
+    }
+}
