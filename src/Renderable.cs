@@ -180,7 +180,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
             }
             // The glIsBufferARB check skips deletion when no buffer was generated, as after
             // construction or a zero count.
-            if (Gl.glIsBufferARB(_vboVertexBuffer) > 0)
+            if (Gl.glIsBufferARB(_vboVertexBuffer))
                 Gl.glDeleteBuffersARB(1, ref _vboVertexBuffer);
             _vboVertexBuffer = 0;
         }
@@ -196,7 +196,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
                 _indexBuffer = IntPtr.Zero;
                 return;
             }
-            if (Gl.glIsBufferARB(_vboIndexBuffer) > 0)
+            if (Gl.glIsBufferARB(_vboIndexBuffer))
                 Gl.glDeleteBuffersARB(1, ref _vboIndexBuffer);
             _vboIndexBuffer = 0;
         }
@@ -213,7 +213,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
                 return _vertexBuffer;
             }
             // A mapped pointer is only available once createVertexBuffer has made the buffer.
-            if (Gl.glIsBufferARB(_vboVertexBuffer) == Gl.GL_FALSE)
+            if (!Gl.glIsBufferARB(_vboVertexBuffer))
                 throw new NullReferenceException("Attempting to access uninitialized VBO. Call createVertexBuffer first");
 
             Gl.glBindBufferARB(Gl.GL_ARRAY_BUFFER, _vboVertexBuffer);
@@ -228,7 +228,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
         {
             // Without VBOs there is nothing to unmap; the system-memory block stays valid until it
             // is released.
-            if (!_vboSupported || Gl.glIsBufferARB(_vboVertexBuffer) == Gl.GL_FALSE)
+            if (!_vboSupported || !Gl.glIsBufferARB(_vboVertexBuffer))
                 return;
 
             Gl.glBindBufferARB(Gl.GL_ARRAY_BUFFER, _vboVertexBuffer);
@@ -247,7 +247,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
                 // no indices.
                 return (uint*)_indexBuffer;
             }
-            if (Gl.glIsBufferARB(_vboIndexBuffer) == Gl.GL_FALSE)
+            if (!Gl.glIsBufferARB(_vboIndexBuffer))
                 throw new NullReferenceException("Attempting to access uninitialized VBO. Call createIndexBuffer first");
 
             Gl.glBindBufferARB(Gl.GL_ELEMENT_ARRAY_BUFFER, _vboIndexBuffer);
@@ -259,7 +259,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
         /// </summary>
         protected void unmapIndexBuffer()
         {
-            if (!_vboSupported || Gl.glIsBufferARB(_vboIndexBuffer) == Gl.GL_FALSE)
+            if (!_vboSupported || !Gl.glIsBufferARB(_vboIndexBuffer))
                 return;
 
             Gl.glBindBufferARB(Gl.GL_ELEMENT_ARRAY_BUFFER, _vboIndexBuffer);

@@ -78,7 +78,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem.Particles
             Gl.glDisable(Gl.GL_LIGHTING);
             Gl.glDisable(Gl.GL_DEPTH_TEST);
             // Depth writes are off so the lines neither hide nor get hidden by other geometry.
-            Gl.glDepthMask(Gl.GL_FALSE);
+            Gl.glDepthMask(false);
             Gl.glBegin(Gl.GL_LINES);
             Gl.glColor3f(1, 0, 0);
             Gl.glVertex3f(0, 0, 0);
