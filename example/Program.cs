@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using LorlaLor.Math;
 using LorlaLor.Drawing.RenderSystem;
+using Buttons = LorlaLor.Drawing.RenderSystem.MouseButtons;
 
 /// <summary>
 /// Plays the host's part for the library: a window as the render target, its paint and resize.
@@ -45,6 +46,52 @@ static class Program
         };
         view.Resize += delegate { renderSystem.Reset(); };
 
+        Point down = Point.Empty;
+        view.MouseDown += delegate(object sender, MouseEventArgs e)
+        {
+            down = e.Location;
+            renderSystem.Camera.OnBeginDrag(Drag(e));
+        };
+        view.MouseMove += delegate(object sender, MouseEventArgs e)
+        {
+            renderSystem.Camera.OnDrag(Drag(e));
+            view.Invalidate();
+        };
+        view.MouseUp += delegate(object sender, MouseEventArgs e)
+        {
+            renderSystem.Camera.OnEndDrag(Drag(e));
+            if (e.Button == System.Windows.Forms.MouseButtons.Left && e.Location == down)
+            {
+                Vector3 begin, end;
+                renderSystem.UnprojectRay(e.X, e.Y, out begin, out end);
+                Console.WriteLine("Ray at {0}: ({1}, {2}, {3}) to ({4}, {5}, {6})", e.Location, begin.x, begin.y, begin.z, end.x, end.y, end.z);
+            }
+        };
+        view.MouseWheel += delegate(object sender, MouseEventArgs e)
+        {
+            renderSystem.Camera.OnWheelRotate(Drag(e));
+            view.Invalidate();
+        };
+
         Application.Run(form);
+    }
+
+    /// <summary>
+    /// The camera's drag arguments from a Windows Forms mouse event.
+    /// </summary>
+    static DraggingUpdateArgs Drag(MouseEventArgs e)
+    {
+        DraggingUpdateArgs args = new DraggingUpdateArgs();
+        args.MouseScreenPos = e.Location;
+        args.WheelDelta = e.Delta;
+        if (e.Button == System.Windows.Forms.MouseButtons.None)
+            args.Button = Buttons.None;
+        if ((e.Button & System.Windows.Forms.MouseButtons.Left) != 0)
+            args.Button |= Buttons.Left;
+        if ((e.Button & System.Windows.Forms.MouseButtons.Right) != 0)
+            args.Button |= Buttons.Right;
+        if ((e.Button & System.Windows.Forms.MouseButtons.Middle) != 0)
+            args.Button |= Buttons.Middle;
+        return args;
     }
 }

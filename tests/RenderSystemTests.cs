@@ -20,7 +20,7 @@ namespace LorlaLor.Drawing.OpenGL.Tests
                 float[] clear = Scene.Get(Gl.GL_COLOR_CLEAR_VALUE, 4);
                 Assert.Equal(new[] { 40 / 255f, 60 / 255f, 90 / 255f, 1f }, clear);
                 Assert.Equal(scene.View.ClientSize, scene.RenderSystem.Camera.CreateArgs.WindowSize);
-                Assert.Equal(new Size(400, 300), scene.View.ClientSize);
+                Assert.Equal(new Size(800, 600), scene.View.ClientSize);
             }
         }
 
@@ -33,7 +33,7 @@ namespace LorlaLor.Drawing.OpenGL.Tests
                 float[] modelview = null;
                 byte[] pixels = scene.Frame(() => modelview = Scene.Get(Gl.GL_MODELVIEW_MATRIX));
                 Assert.Equal(-10f, modelview[14]);
-                Assert.Equal(Scene.Background, scene.Pixel(pixels, 399, 299));
+                Assert.Equal(Scene.Background, scene.Pixel(pixels, 799, 599));
                 Assert.Equal(Scene.Background, scene.Pixel(pixels, 0, 0));
                 Assert.Equal(depth, Scene.Get(Gl.GL_MODELVIEW_STACK_DEPTH, 1)[0]);
             }

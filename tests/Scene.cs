@@ -21,7 +21,7 @@ namespace LorlaLor.Drawing.OpenGL.Tests
 
         public Scene()
         {
-            Form.ClientSize = new Size(400, 300);
+            Form.ClientSize = new Size(800, 600);
             Args.RenderTarget = Form;
             Args.BackgroundColor = Background;
             Args.CameraCreateArgs = new CameraCreateArgs { EyePt = new Vector3(0, 0, -10), LookAt = Vector3.Zero, Fov = 45, NearClip = 1, FarClip = 100 };
