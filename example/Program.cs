@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using LorlaLor.Math;
 using LorlaLor.Drawing.RenderSystem;
+using LorlaLor.Drawing.RenderSystem.Particles;
 using Buttons = LorlaLor.Drawing.RenderSystem.MouseButtons;
 
 /// <summary>
@@ -11,6 +12,20 @@ using Buttons = LorlaLor.Drawing.RenderSystem.MouseButtons;
 /// </summary>
 static class Program
 {
+    const float Floor = -3.0f;
+
+    /// <summary>
+    /// A particle that falls through the floor bounces back up at half its speed.
+    /// </summary>
+    static void BounceOnFloor(Particle particle)
+    {
+        if (particle.Position.y < Floor && particle.Velocity.y < 0.0f)
+        {
+            particle.Position = new Vector3(particle.Position.x, Floor, particle.Position.z);
+            particle.Velocity = new Vector3(particle.Velocity.x, -0.5f * particle.Velocity.y, particle.Velocity.z);
+        }
+    }
+
     [STAThread]
     static void Main()
     {
@@ -39,11 +54,21 @@ static class Program
         // After Initialize the target is the render system's own GL control.
         Control view = createArgs.RenderTarget;
         RenderSystemDrawArgs drawArgs = new RenderSystemDrawArgs();
+        LorlaLor.Drawing.OpenGL.RenderSystem.Particles.ParticleSystemFountain fountain = new LorlaLor.Drawing.OpenGL.RenderSystem.Particles.ParticleSystemFountain(BounceOnFloor, new Vector3(0.0f, Floor, 0.0f));
         view.Paint += delegate
         {
             renderSystem.BeginRender(drawArgs);
+            fountain.Render(drawArgs);
             renderSystem.EndRender();
         };
+        Timer timer = new Timer();
+        timer.Interval = 40;
+        timer.Tick += delegate
+        {
+            fountain.Update(timer.Interval / 1000.0f);
+            view.Invalidate();
+        };
+        timer.Start();
         view.Resize += delegate { renderSystem.Reset(); };
 
         Point down = Point.Empty;

@@ -119,7 +119,8 @@ namespace Tao.Platform.Windows
 
 		protected override void Dispose(bool disposing)
 		{
-			if (_renderingContext != IntPtr.Zero)
+			// Not from the finalizer's thread, which must not use the X display.
+			if (disposing && _renderingContext != IntPtr.Zero)
 			{
 				glXMakeCurrent(_display, IntPtr.Zero, IntPtr.Zero);
 				glXDestroyContext(_display, _renderingContext);
