@@ -1,11 +1,68 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using LorlaLor.Math;
 using LorlaLor.Drawing.RenderSystem;
+using LorlaLor.Drawing.OpenGL.RenderSystem;
 using LorlaLor.Drawing.RenderSystem.Particles;
+using LorlaLor.Drawing.RenderSystem.Vertex;
 using Buttons = LorlaLor.Drawing.RenderSystem.MouseButtons;
+
+/// <summary>
+/// A vertex with a position and a normal, 24 bytes.
+/// </summary>
+struct PositionNormal : IVertex
+{
+    public Vector3 Position;
+    public Vector3 Normal;
+
+    public VertexFlags Flags { get { return VertexFlags.Position | VertexFlags.Normal; } }
+
+    public int GetElementOffset(VertexFlags element)
+    {
+        return Marshal.OffsetOf(typeof(PositionNormal), element.ToString()).ToInt32();
+    }
+}
+
+/// <summary>
+/// A cube as an indexed triangle list, four vertices and two triangles a face.
+/// </summary>
+class Cube : VBORenderable<PositionNormal>
+{
+    public unsafe Cube(Vector3 centre, float halfSize)
+    {
+        _vertsCount = 24;
+        _indicesCount = 36;
+        createVertexBuffer();
+        createIndexBuffer();
+        PositionNormal* vertex = (PositionNormal*)mapVertexBuffer();
+        uint* index = mapIndexBuffer();
+        float[][] corners = { new[] { -1.0f, -1.0f }, new[] { 1.0f, -1.0f }, new[] { 1.0f, 1.0f }, new[] { -1.0f, 1.0f } };
+        for (int face = 0; face < 6; face++)
+        {
+            // Faces along the X, Y and Z axes, each on the negative and then the positive side.
+            int axis = face / 2;
+            float side = face % 2 == 0 ? -1.0f : 1.0f;
+            for (int corner = 0; corner < 4; corner++)
+            {
+                float[] p = new float[3];
+                float[] n = new float[3];
+                p[axis] = n[axis] = side;
+                p[(axis + 1) % 3] = corners[corner][0];
+                p[(axis + 2) % 3] = corners[corner][1] * side;
+                vertex->Position = new Vector3(centre.x + p[0] * halfSize, centre.y + p[1] * halfSize, centre.z + p[2] * halfSize);
+                vertex->Normal = new Vector3(n[0], n[1], n[2]);
+                vertex++;
+            }
+            foreach (uint i in new uint[] { 0, 1, 2, 0, 2, 3 })
+                *index++ = (uint)(face * 4) + i;
+        }
+        unmapVertexBuffer();
+        unmapIndexBuffer();
+    }
+}
 
 /// <summary>
 /// Plays the host's part for the library: a window as the render target, its paint and resize.
@@ -55,9 +112,11 @@ static class Program
         Control view = createArgs.RenderTarget;
         RenderSystemDrawArgs drawArgs = new RenderSystemDrawArgs();
         LorlaLor.Drawing.OpenGL.RenderSystem.Particles.ParticleSystemFountain fountain = new LorlaLor.Drawing.OpenGL.RenderSystem.Particles.ParticleSystemFountain(BounceOnFloor, new Vector3(0.0f, Floor, 0.0f));
+        Cube cube = new Cube(new Vector3(-3.5f, 0.0f, 0.0f), 1.0f);
         view.Paint += delegate
         {
             renderSystem.BeginRender(drawArgs);
+            cube.Render(drawArgs);
             fountain.Render(drawArgs);
             renderSystem.EndRender();
         };

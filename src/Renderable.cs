@@ -327,7 +327,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
                 }
                 else if (!(_startVertexIndex > 0 && _startVertexIndex == _endVertexIndex) && _startVertexIndex < _endVertexIndex)
                 {
-                    Gl.glDrawArrays(_primGLMode, _startVertexIndex, _endVertexIndex);
+                    Gl.glDrawArrays(_primGLMode, _startVertexIndex, _endVertexIndex - _startVertexIndex);
                 }
             }
             else
