@@ -87,12 +87,21 @@ static class Program
     static void Main()
     {
         Form form = new Form();
-        form.Text = "LorlaLor OpenGL example";
-        form.ClientSize = new Size(800, 600);
+        form.Text = "LorlaLor OpenGL example; right: OpenGLControl (drag, click, Delete, W for wireframe)";
+        form.ClientSize = new Size(1200, 600);
+        // The render system on the left, the stand-alone control in a panel on the right.
+        Panel controlPanel = new Panel();
+        controlPanel.Dock = DockStyle.Right;
+        controlPanel.Width = 400;
+        form.Controls.Add(controlPanel);
+        Panel renderPanel = new Panel();
+        renderPanel.Dock = DockStyle.Fill;
+        form.Controls.Add(renderPanel);
+        renderPanel.BringToFront();
 
         LorlaLor.Drawing.OpenGL.RenderSystem.RenderSystem renderSystem = new LorlaLor.Drawing.OpenGL.RenderSystem.RenderSystem();
         RenderSystemCreateArgs createArgs = new RenderSystemCreateArgs();
-        createArgs.RenderTarget = form;
+        createArgs.RenderTarget = renderPanel;
         createArgs.BackgroundColor = Color.FromArgb(40, 60, 90);
         CameraCreateArgs cameraArgs = new CameraCreateArgs();
         cameraArgs.EyePt = new Vector3(0.0f, 0.0f, -10.0f);
@@ -156,6 +165,22 @@ static class Program
             renderSystem.Camera.OnWheelRotate(Drag(e));
             view.Invalidate();
         };
+
+        OpenGLControl glControl = new OpenGLControl();
+        glControl.BackgroundColor = Color.FromArgb(90, 60, 40);
+        controlPanel.Controls.Add(glControl);
+        glControl.SelectState += delegate { Console.WriteLine("SelectState"); };
+        glControl.RotateState += delegate { Console.WriteLine("RotateState"); };
+        glControl.DeleteObject += delegate { Console.WriteLine("DeleteObject"); };
+        glControl.KeyDown += delegate(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.W)
+            {
+                glControl.MakeCurrent();
+                glControl.ToggleWireframe();
+            }
+        };
+        form.ActiveControl = glControl;
 
         Application.Run(form);
     }

@@ -33,6 +33,8 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 
 		private bool _wireframe;
 
+		private Point _mouseDownPoint;
+
 		private EventHandler SelectEvent;
 		public event EventHandler SelectState
 		{
@@ -81,11 +83,11 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			{
 				a = (i % 360) + f;
 			}
-			else if (i < 0)
+			else if (a < 0)
 			{
-				// A whole negative multiple of 360 comes out as 360 rather than 0, and a negative
-				// fraction is added back as is.
-				a = 360 - (System.Math.Abs(i % 360)) + f;
+				// The negative fraction is added back, so -0.5 gives 359.5, and the outer modulo
+				// makes a whole negative multiple of 360 give 0.
+				a = (360 - (System.Math.Abs(i % 360)) + f) % 360;
 			}
 			return a;
 		}
@@ -104,10 +106,16 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			// to set state on.
 			this.InitializeContexts();
 			InitGLContext();
+			InitGLLights();
 
 			// The projection is set only on resize, so the first frame relies on a Resize being
 			// raised once the control is docked.
 			this.Resize += new EventHandler(onResize);
+			this.Paint += new PaintEventHandler(onPaint);
+			this.MouseDown += new MouseEventHandler(onMouseDown);
+			this.MouseMove += new MouseEventHandler(onMouseMove);
+			this.MouseUp += new MouseEventHandler(onMouseUp);
+			this.KeyDown += new KeyEventHandler(onKeyDown);
 			this.Dock = DockStyle.Fill;
 		}
 
@@ -202,6 +210,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 			Gl.glPushMatrix();
 			setupRenderMatrix();
+			drawGrid();
 
 			Gl.glFlush();
 			Gl.glPopName();
@@ -234,6 +243,97 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		/// </summary>
 		public void onPaint(object sender, PaintEventArgs e)
 		{
+			renderObjects();
+		}
+
+		/// <summary>
+		/// callback when a mouse button is pressed
+		/// </summary>
+		private void onMouseDown(object sender, MouseEventArgs e)
+		{
+			_mouseDownPoint = e.Location;
+			lastRotX = lastMoveX = e.X;
+			lastRotY = lastMoveY = e.Y;
+		}
+
+		/// <summary>
+		/// callback when the mouse moves: the left button turns the view, the right one moves it
+		/// </summary>
+		private void onMouseMove(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left)
+			{
+				rotY = clampAngle(rotY + e.X - lastRotX);
+				rotX = clampAngle(rotX + e.Y - lastRotY);
+				lastRotX = e.X;
+				lastRotY = e.Y;
+				if (RotateEvent != null)
+					RotateEvent(this, EventArgs.Empty);
+				Refresh();
+			}
+			else if (e.Button == MouseButtons.Right)
+			{
+				movX += e.X - lastMoveX;
+				movY += e.Y - lastMoveY;
+				lastMoveX = e.X;
+				lastMoveY = e.Y;
+				Refresh();
+			}
+		}
+
+		/// <summary>
+		/// callback when a mouse button is released: a left click without a drag selects
+		/// </summary>
+		private void onMouseUp(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left && e.Location == _mouseDownPoint)
+			{
+				lastSelection = pick(e.X, e.Y);
+				if (SelectEvent != null)
+					SelectEvent(this, EventArgs.Empty);
+				Refresh();
+			}
+		}
+
+		/// <summary>
+		/// callback when a key is pressed
+		/// </summary>
+		private void onKeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Delete && DeleteObjectEvent != null)
+			{
+				DeleteObjectEvent(this, EventArgs.Empty);
+				Refresh();
+			}
+		}
+
+		/// <summary>
+		/// the top name of the nearest-listed hit at a window point, 0 if nothing is hit
+		/// </summary>
+		private uint pick(int x, int y)
+		{
+			MakeCurrent();
+			int[] viewport = new int[4];
+			double[] projection = new double[16];
+			uint[] hits = new uint[64];
+			Gl.glGetIntegerv(Gl.GL_VIEWPORT, viewport);
+			Gl.glGetDoublev(Gl.GL_PROJECTION_MATRIX, projection);
+			Gl.glSelectBuffer(hits.Length, hits);
+			Gl.glRenderMode(Gl.GL_SELECT);
+
+			// The projection is narrowed to a few pixels around the point.
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPushMatrix();
+			Gl.glLoadIdentity();
+			Glu.gluPickMatrix(x, viewport[3] - y, 5, 5, viewport);
+			Gl.glMultMatrixd(projection);
+			renderObjects();
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+
+			// Each hit record holds its name count, its depth range, then its names.
+			return Gl.glRenderMode(Gl.GL_RENDER) > 0 ? hits[3] : 0;
 		}
 
 		private void InitializeComponent()

@@ -40,10 +40,11 @@ namespace Tao.Platform.Windows
 		private IntPtr _renderingContext;
 		private Size _paintedSize;
 
-		public bool AutoFinish { get; set; }
-		public bool AutoSwapBuffers { get; set; }
+		// On by default, so a control that sets none of them still draws on each paint.
+		public bool AutoFinish { get; set; } = true;
+		public bool AutoSwapBuffers { get; set; } = true;
 		public bool AutoCheckErrors { get; set; }
-		public bool AutoMakeCurrent { get; set; }
+		public bool AutoMakeCurrent { get; set; } = true;
 
 		/// <summary>
 		/// The GLX context, zero until InitializeContexts.

@@ -35,24 +35,35 @@ namespace LorlaLor.Drawing.OpenGL.Tests
         public Control View { get { return Args.RenderTarget; } }
 
         /// <summary>
-        /// Paints a frame with the given drawing between begin and end, and reads the back buffer
-        /// before the swap.
+        /// Paints a frame with the given drawing between begin and end.
         /// </summary>
         public byte[] Frame(Action draw = null)
         {
-            byte[] pixels = new byte[View.ClientSize.Width * View.ClientSize.Height * 3];
-            PaintEventHandler paint = delegate
+            return Painted(View, () =>
             {
                 RenderSystem.BeginRender(new RenderSystemDrawArgs());
                 if (draw != null)
                     draw();
                 RenderSystem.EndRender();
+            });
+        }
+
+        /// <summary>
+        /// Paints a control with the action last in its paint, and reads the back buffer there,
+        /// before the swap.
+        /// </summary>
+        public static byte[] Painted(Control view, Action inPaint)
+        {
+            byte[] pixels = new byte[view.ClientSize.Width * view.ClientSize.Height * 3];
+            PaintEventHandler paint = delegate
+            {
+                inPaint();
                 Gl.glPixelStorei(Gl.GL_PACK_ALIGNMENT, 1);
-                Gl.glReadPixels(0, 0, View.ClientSize.Width, View.ClientSize.Height, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, pixels);
+                Gl.glReadPixels(0, 0, view.ClientSize.Width, view.ClientSize.Height, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, pixels);
             };
-            View.Paint += paint;
-            View.Refresh();
-            View.Paint -= paint;
+            view.Paint += paint;
+            view.Refresh();
+            view.Paint -= paint;
             return pixels;
         }
 
