@@ -137,7 +137,12 @@ static class Program
             view.Invalidate();
         };
         timer.Start();
-        view.Resize += delegate { renderSystem.Reset(); };
+        view.Resize += delegate
+        {
+            // The OpenGLControl has a context of its own, so this one is made current first.
+            renderSystem.MakeCurrent();
+            renderSystem.Reset();
+        };
 
         Point down = Point.Empty;
         view.MouseDown += delegate(object sender, MouseEventArgs e)
