@@ -88,7 +88,8 @@ namespace LorlaLor.Drawing.OpenGL.Tests
                 Assert.Equal(new[] { 0f, 1f, -1f, 0f }, new[] { turned[0], turned[1], turned[4], turned[5] }, new Close());
 
                 camera.UpdatedViewParameters();
-                Assert.Equal(new[] { 1f, 0f, 0f, 1f }, new[] { ModelView(scene)[0], ModelView(scene)[1], ModelView(scene)[4], ModelView(scene)[5] });
+                float[] cleared = ModelView(scene);
+                Assert.Equal(new[] { 1f, 0f, 0f, 1f }, new[] { cleared[0], cleared[1], cleared[4], cleared[5] });
             }
         }
 
