@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing;
 using LorlaLor.Drawing.RenderSystem;
 using LorlaLor.Drawing.RenderSystem.Particles;
 using LorlaLor.Math;
