@@ -192,6 +192,10 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 				// Zoom is the ratio of the distances from the screen origin to the start point and
 				// to the current point; moving from (100,0) to (50,0) gives 2.
 				double scale = (System.Math.Sqrt(_lastPt.X * _lastPt.X + _lastPt.Y * _lastPt.Y)) / (System.Math.Sqrt(camArgs.MouseScreenPos.X * camArgs.MouseScreenPos.X + camArgs.MouseScreenPos.Y * camArgs.MouseScreenPos.Y));
+				// With the start or the current point at the screen origin the ratio is zero or has no
+				// value, and the view stays as the last step left it.
+				if (scale == 0 || double.IsInfinity(scale) || double.IsNaN(scale))
+					return;
 				ThisTransformation.Scale = (float)scale;
 				ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(0.0f, 0.0f, 0.0f);
 				ThisTransformation.Rotation = new LorlaLor.Drawing.RenderSystem.Quat4f();

@@ -286,34 +286,34 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
             // are read as 3 floats, texture coordinates as 2.
             if ((VertexDef.Flags & VertexFlags.Position) > 0)
             {
-                int offset = VertexDef.GetElementOffset(VertexFlags.Position);
+                long offset = VertexDef.GetElementOffset(VertexFlags.Position);
                 if (!_vboSupported)
-                    offset = _vertexBuffer.ToInt32() + offset;
+                    offset = _vertexBuffer.ToInt64() + offset;
                 Gl.glEnableClientState(Gl.GL_VERTEX_ARRAY);
                 Gl.glVertexPointer(3, Gl.GL_FLOAT, VertexSize, (IntPtr)offset);
             }
 
             if ((VertexDef.Flags & VertexFlags.Normal) > 0)
             {
-                int offset = VertexDef.GetElementOffset(VertexFlags.Normal);
+                long offset = VertexDef.GetElementOffset(VertexFlags.Normal);
                 if (!_vboSupported)
-                    offset = _vertexBuffer.ToInt32() + offset;
+                    offset = _vertexBuffer.ToInt64() + offset;
                 Gl.glEnableClientState(Gl.GL_NORMAL_ARRAY);
                 Gl.glNormalPointer(Gl.GL_FLOAT, VertexSize, (IntPtr)offset);
             }
             if ((VertexDef.Flags & VertexFlags.Color) > 0)
             {
-                int offset = VertexDef.GetElementOffset(VertexFlags.Color);
+                long offset = VertexDef.GetElementOffset(VertexFlags.Color);
                 if (!_vboSupported)
-                    offset = _vertexBuffer.ToInt32() + offset;
+                    offset = _vertexBuffer.ToInt64() + offset;
                 Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
                 Gl.glColorPointer(3, Gl.GL_FLOAT, VertexSize, (IntPtr)offset);
             }
             if ((VertexDef.Flags & VertexFlags.Texture) > 0)
             {
-                int offset = VertexDef.GetElementOffset(VertexFlags.Texture);
+                long offset = VertexDef.GetElementOffset(VertexFlags.Texture);
                 if (!_vboSupported)
-                    offset = _vertexBuffer.ToInt32() + offset;
+                    offset = _vertexBuffer.ToInt64() + offset;
                 Gl.glEnableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
                 Gl.glTexCoordPointer(2, Gl.GL_FLOAT, VertexSize, (IntPtr)offset);
             }
