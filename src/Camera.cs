@@ -93,7 +93,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		/// </summary>
 		public override void Update(float dt)
 		{
-			ThisTransformation.get_Renamed(matrix);
+			ThisTransformation.GetColumnMajor(matrix);
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 			Gl.glLoadIdentity();
 			// The translate uses the create-args eye depth, while the pan inside the matrix uses
@@ -117,7 +117,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(_eyePt.x, _eyePt.y, _eyePt.z);
 			ThisTransformation.Scale = 1.0f;
 			ThisTransformation.Rotation = new LorlaLor.Drawing.RenderSystem.Quat4f();
-			ThisTransformation.get_Renamed(matrix);
+			ThisTransformation.GetColumnMajor(matrix);
 		}
 
 		/// <summary>
@@ -136,7 +136,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(_eyePt.x, _eyePt.y, _eyePt.z);
 			ThisTransformation.Scale = 1.0f;
 			ThisTransformation.Rotation = tq;
-			ThisTransformation.get_Renamed(matrix);
+			ThisTransformation.GetColumnMajor(matrix);
 		}
 
 		/// <summary>
@@ -163,7 +163,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			_dragging = true;
 			// The current transform is kept so that every OnDrag composes from the drag start
 			// rather than from the previous step.
-			LastTransformation.Renamed = ThisTransformation;
+			LastTransformation.Value = ThisTransformation;
 			arcBall.click(camArgs.MouseScreenPos);
 			_lastPt = camArgs.MouseScreenPos;
 		}
@@ -248,7 +248,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		{
 			if ((camArgs.Button & MouseButtons.None) > 0)
 			{
-				LastTransformation.Renamed = ThisTransformation;
+				LastTransformation.Value = ThisTransformation;
 				// Each notch multiplies by 1.1 or 0.9, so a zoom in followed by a zoom out leaves
 				// 0.99, not 1.
 				double scale = camArgs.WheelDelta > 0 ? 1.1f : 0.9f;

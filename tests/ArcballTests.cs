@@ -19,7 +19,7 @@ namespace LorlaLor.Drawing.OpenGL.Tests
         static float[] Values(Matrix4f m)
         {
             float[] values = new float[16];
-            m.get_Renamed(values);
+            m.GetColumnMajor(values);
             return values;
         }
 
@@ -53,9 +53,9 @@ namespace LorlaLor.Drawing.OpenGL.Tests
             a.MatrixMultiply(a, b);
             Assert.Equal(Values(product), Values(a));
             Assert.NotEqual(Values(product), Values(b));
-            // Renamed copies, so changing the copy leaves the original.
+            // Value copies, so changing the copy leaves the original.
             Matrix4f copy = new Matrix4f();
-            copy.Renamed = a;
+            copy.Value = a;
             copy.Scale = 3;
             Assert.Equal(Values(product), Values(a));
         }

@@ -102,7 +102,7 @@ namespace LorlaLor.Drawing.RenderSystem
 		/// <summary>
 		/// Copies another matrix into this one.
 		/// </summary>
-		public Matrix4f Renamed
+		public Matrix4f Value
 		{
 			set { System.Array.Copy(value._m, _m, 16); }
 		}
@@ -110,7 +110,7 @@ namespace LorlaLor.Drawing.RenderSystem
 		/// <summary>
 		/// Writes the 16 values column-major, as glMultMatrixf takes them.
 		/// </summary>
-		public void get_Renamed(float[] dest)
+		public void GetColumnMajor(float[] dest)
 		{
 			for (int row = 0; row < 4; row++)
 				for (int col = 0; col < 4; col++)
