@@ -108,8 +108,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		public override void UpdatedViewParameters()
 		{
 			// Radius is the eye-to-target distance; eye (0,0,0) and target (0,0,10) give 10.
-			Vector3 dummp = _lookAt - _eyePt;
-			Radius = dummp.Length;
+			Radius = (_lookAt - _eyePt).Length;
 
 			// Both transforms are reset, so any rotation or zoom made by dragging is dropped.
 			LastTransformation.SetIdentity();
@@ -151,7 +150,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glLoadIdentity();
-			Glu.gluPerspective((double)(_createArgs.Fov), (double)aspectRatio, (double)_createArgs.NearClip, (double)_createArgs.FarClip);
+			Glu.gluPerspective(_createArgs.Fov, aspectRatio, _createArgs.NearClip, _createArgs.FarClip);
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 		}
 
@@ -206,13 +205,11 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			#region 视图中心偏移
 			else if ((camArgs.Button & MouseButtons.Right) > 0)
 			{
-				Point R = camArgs.MouseScreenPos;
 				// Pan is a fraction of the window size times _panFactor; moving 80 px across a 800
 				// px window gives 5 units. Y is negated because screen Y grows downward.
-				float dx = (float)(R.X - _lastPt.X) / (float)_createArgs.WindowSize.Width;
-				float dy = (float)(camArgs.MouseScreenPos.Y - _lastPt.Y) / (float)_createArgs.WindowSize.Height;
-				float dz = 0.0f;
-				ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(dx * _panFactor, -dy * _panFactor, dz * _panFactor);
+				float dx = (float)(camArgs.MouseScreenPos.X - _lastPt.X) / _createArgs.WindowSize.Width;
+				float dy = (float)(camArgs.MouseScreenPos.Y - _lastPt.Y) / _createArgs.WindowSize.Height;
+				ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(dx * _panFactor, -dy * _panFactor, 0.0f);
 				ThisTransformation.Scale = 1.0f;
 				ThisTransformation.Rotation = new LorlaLor.Drawing.RenderSystem.Quat4f();
 				ThisTransformation.MatrixMultiply(ThisTransformation, LastTransformation);
@@ -251,8 +248,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 				LastTransformation.Value = ThisTransformation;
 				// Each notch multiplies by 1.1 or 0.9, so a zoom in followed by a zoom out leaves
 				// 0.99, not 1.
-				double scale = camArgs.WheelDelta > 0 ? 1.1f : 0.9f;
-				ThisTransformation.Scale = (float)scale;
+				ThisTransformation.Scale = camArgs.WheelDelta > 0 ? 1.1f : 0.9f;
 				ThisTransformation.Pan = new LorlaLor.Drawing.RenderSystem.Vector3f(0.0f, 0.0f, 0.0f);
 				ThisTransformation.Rotation = new LorlaLor.Drawing.RenderSystem.Quat4f();
 				ThisTransformation.MatrixMultiply(ThisTransformation, LastTransformation);
