@@ -99,7 +99,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			Gl.glHint(Gl.GL_PERSPECTIVE_CORRECTION_HINT, Gl.GL_NICEST);
 			{
 				Color c = _createArgs.BackgroundColor;
-				Gl.glClearColor(c.R / 255.0f, _createArgs.BackgroundColor.G / 255.0f, _createArgs.BackgroundColor.B / 255.0f, 1.0f);
+				Gl.glClearColor(c.R / 255.0f, c.G / 255.0f, c.B / 255.0f, 1.0f);
 			}
 
 			//初始化灯光
@@ -212,10 +212,10 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			Gl.glGetDoublev(Gl.GL_PROJECTION_MATRIX, projection);
 			Gl.glGetIntegerv(Gl.GL_VIEWPORT, viewport);
 
-			double tx = (double)x;
+			double tx = x;
 			// GL window coordinates start at the bottom, so the mouse Y is flipped against the
 			// viewport height.
-			double ty = (double)viewport[3] - (double)y;
+			double ty = viewport[3] - y;
 			double px, py, pz;
 			// Depths 0 and 1 give the points on the near and far planes, which span the picking
 			// ray.
