@@ -178,7 +178,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
 			Gl.glLoadIdentity();
-			Glu.gluPerspective(45.0, (double)aspectRatio, 0.1, 200.0);
+			Glu.gluPerspective(45.0, aspectRatio, 0.1, 200.0);
 
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 		}
@@ -226,13 +226,13 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			Gl.glBegin(Gl.GL_LINES);
 			Gl.glColor3f(1.0f, 0.0f, 0.0f);
 			Gl.glVertex3f(0, 0, 0);
-			Gl.glVertex3f((float)segment, 0, 0);
+			Gl.glVertex3f(segment, 0, 0);
 			Gl.glColor3f(0.0f, 1.0f, 0.0f);
 			Gl.glVertex3f(0, 0, 0);
-			Gl.glVertex3f(0, (float)segment, 0);
+			Gl.glVertex3f(0, segment, 0);
 			Gl.glColor3f(0.0f, 0.0f, 1.0f);
 			Gl.glVertex3f(0, 0, 0);
-			Gl.glVertex3f(0, 0, (float)segment);
+			Gl.glVertex3f(0, 0, segment);
 			Gl.glEnd();
 			Gl.glEnable(Gl.GL_DEPTH_TEST);
 			Gl.glEnable(Gl.GL_LIGHTING);

@@ -22,22 +22,22 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem.Particles
         {
             // Identity rotation with the particle position as translation, laid out column-major
             // as glMultMatrixf expects, so elements 12 to 14 hold the translation.
-            _matrix[0] = (float)Vector3.UnitX.x;
-            _matrix[1] = (float)Vector3.UnitX.y;
-            _matrix[2] = (float)Vector3.UnitX.z;
-            _matrix[3] = (float)0.0f;
-            _matrix[4] = (float)Vector3.UnitY.x;
-            _matrix[5] = (float)Vector3.UnitY.y;
-            _matrix[6] = (float)Vector3.UnitY.z;
-            _matrix[7] = (float)0.0f;
-            _matrix[8] = (float)Vector3.UnitZ.x;
-            _matrix[9] = (float)Vector3.UnitZ.y;
-            _matrix[10] = (float)Vector3.UnitZ.z;
-            _matrix[11] = (float)0.0f;
-            _matrix[12] = (float)this.Position.x;
-            _matrix[13] = (float)this.Position.y;
-            _matrix[14] = (float)this.Position.z;
-            _matrix[15] = (float)1.0f;
+            _matrix[0] = Vector3.UnitX.x;
+            _matrix[1] = Vector3.UnitX.y;
+            _matrix[2] = Vector3.UnitX.z;
+            _matrix[3] = 0.0f;
+            _matrix[4] = Vector3.UnitY.x;
+            _matrix[5] = Vector3.UnitY.y;
+            _matrix[6] = Vector3.UnitY.z;
+            _matrix[7] = 0.0f;
+            _matrix[8] = Vector3.UnitZ.x;
+            _matrix[9] = Vector3.UnitZ.y;
+            _matrix[10] = Vector3.UnitZ.z;
+            _matrix[11] = 0.0f;
+            _matrix[12] = this.Position.x;
+            _matrix[13] = this.Position.y;
+            _matrix[14] = this.Position.z;
+            _matrix[15] = 1.0f;
 
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             // Pushing keeps the translation local to this particle; it is popped after the axes
