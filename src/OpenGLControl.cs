@@ -35,26 +35,11 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 
 		private Point _mouseDownPoint;
 
-		private EventHandler SelectEvent;
-		public event EventHandler SelectState
-		{
-			add { SelectEvent = (EventHandler)Delegate.Combine(SelectEvent, value); }
-			remove { SelectEvent = (EventHandler)Delegate.Remove(SelectEvent, value); }
-		}
+		public event EventHandler SelectState;
 
-		private EventHandler RotateEvent;
-		public event EventHandler RotateState
-		{
-			add { RotateEvent = (EventHandler)Delegate.Combine(RotateEvent, value); }
-			remove { RotateEvent = (EventHandler)Delegate.Remove(RotateEvent, value); }
-		}
+		public event EventHandler RotateState;
 
-		private EventHandler DeleteObjectEvent;
-		public event EventHandler DeleteObject
-		{
-			add { DeleteObjectEvent = (EventHandler)Delegate.Combine(DeleteObjectEvent, value); }
-			remove { DeleteObjectEvent = (EventHandler)Delegate.Remove(DeleteObjectEvent, value); }
-		}
+		public event EventHandler DeleteObject;
 
 		/// <summary>
 		/// 清除画布颜色
@@ -166,7 +151,7 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		}
 
 		/// <summary>
-		/// callback when window resised
+		/// callback when window resized
 		/// </summary>
 		private void onResize(object sender, EventArgs e)
 		{
@@ -267,8 +252,8 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 				rotX = clampAngle(rotX + e.Y - lastRotY);
 				lastRotX = e.X;
 				lastRotY = e.Y;
-				if (RotateEvent != null)
-					RotateEvent(this, EventArgs.Empty);
+				if (RotateState != null)
+					RotateState(this, EventArgs.Empty);
 				Refresh();
 			}
 			else if (e.Button == MouseButtons.Right)
@@ -289,8 +274,8 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 			if (e.Button == MouseButtons.Left && e.Location == _mouseDownPoint)
 			{
 				lastSelection = pick(e.X, e.Y);
-				if (SelectEvent != null)
-					SelectEvent(this, EventArgs.Empty);
+				if (SelectState != null)
+					SelectState(this, EventArgs.Empty);
 				Refresh();
 			}
 		}
@@ -300,9 +285,9 @@ namespace LorlaLor.Drawing.OpenGL.RenderSystem
 		/// </summary>
 		private void onKeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.KeyCode == Keys.Delete && DeleteObjectEvent != null)
+			if (e.KeyCode == Keys.Delete && DeleteObject != null)
 			{
-				DeleteObjectEvent(this, EventArgs.Empty);
+				DeleteObject(this, EventArgs.Empty);
 				Refresh();
 			}
 		}
